@@ -1,0 +1,30 @@
+using EasyGame;
+using Backend;
+using HuaXian;
+using Game;
+using HuaXian.Protocol;
+
+namespace MessengerService
+{
+	class MessagerPlayer : Game.Player
+	{
+		public HuaXian.PlayerBaseInfo Info { get; private set; }
+
+		public MessagerPlayer(int id, long pk, Backend.PlayerData data)
+			: base(id, pk)
+		{
+			this.data = data;
+			this.Key = new Backend.PlayerKey(pk);
+			if (data != null)
+			{
+				this.Info = new HuaXian.PlayerBaseInfo();
+
+				this.Info.id = new HuaXian.PlayerKey((long)data.id);
+				this.Info.level = data.info.level;
+				this.Info.name = data.info.name;
+				this.Info.icon = data.info.icon;
+				this.Info.gender = data.info.gender;
+			}
+		}
+	}
+}
