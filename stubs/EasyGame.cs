@@ -12,10 +12,25 @@ namespace EasyGame
 {
 	public static class Log
 	{
-		public static void Debug(string format, params object[] args) { Write("DEBUG", format, args); }
-		public static void Info(string format, params object[] args) { Write("INFO", format, args); }
-		public static void Error(string format, params object[] args) { Write("ERROR", format, args); }
-		public static void Fatal(string format, params object[] args) { Write("FATAL", format, args); }
+		public static void Debug(string format, params object[] args)
+		{
+			Write("DEBUG", format, args);
+		}
+
+		public static void Info(string format, params object[] args)
+		{
+			Write("INFO", format, args);
+		}
+
+		public static void Error(string format, params object[] args)
+		{
+			Write("ERROR", format, args);
+		}
+
+		public static void Fatal(string format, params object[] args)
+		{
+			Write("FATAL", format, args);
+		}
 
 		static void Write(string level, string format, object[] args)
 		{
