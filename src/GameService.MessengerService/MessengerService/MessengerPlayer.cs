@@ -6,11 +6,11 @@ using HuaXian.Protocol;
 
 namespace MessengerService
 {
-	class MessagerPlayer : Game.Player
+	class MessengerPlayer : Game.Player
 	{
 		public HuaXian.PlayerBaseInfo Info { get; private set; }
 
-		public MessagerPlayer(int id, long pk, Backend.PlayerData data)
+		public MessengerPlayer(int id, long pk, Backend.PlayerData data)
 			: base(id, pk)
 		{
 			this.data = data;

@@ -61,7 +61,7 @@ namespace MessengerService
 
 		protected override async Task<User> LoadUser(int uid, long playerKey)
 		{
-			MessagerPlayer player;
+			MessengerPlayer player;
 			if(_players.TryGetValue(playerKey, out player))
 			{
 				Log.Info("reconnect User.ID={0} pk={1}", uid, playerKey);
@@ -72,11 +72,11 @@ namespace MessengerService
 			}
 			Log.Info("Loaduser User.ID={0} pk={1}", uid, playerKey);
 			var data = await DataStorage.LoadPlayer(playerKey);
-			player = new MessagerPlayer(uid, playerKey, data);
+			player = new MessengerPlayer(uid, playerKey, data);
 			_players[playerKey] = player;
 			player.OnDisconnect += () => 
 			{
-				Log.Debug("Player[{0}]断线", ((MessagerPlayer)player).Info.name);
+				Log.Debug("Player[{0}]断线", ((MessengerPlayer)player).Info.name);
 				_players.Remove(playerKey);
 				foreach (var ch in _channels.Values)
 					ch.Leave(player.ID);
@@ -84,7 +84,7 @@ namespace MessengerService
 			return player;
 		}
 
-        private static Dictionary<long, MessagerPlayer> _players = new Dictionary<long, MessagerPlayer>();
+        private static Dictionary<long, MessengerPlayer> _players = new Dictionary<long, MessengerPlayer>();
 		//------------------------------ Implementations ------------------------------
 		const int MAX_QUEUE = 20;
 
@@ -120,7 +120,7 @@ namespace MessengerService
 		public void SendMessage(Game.Player p, string channel, string content)
 		{
 			Channel ch = _channels[channel];
-			MessagerPlayer player = (MessagerPlayer)p;
+			MessengerPlayer player = (MessengerPlayer)p;
 			MessageData msg = new MessageData()
 			{
 				id = 0,
