@@ -34,11 +34,11 @@ namespace MessengerService
 
 				System.Threading.Thread.CurrentThread.Name = "Main";
 
-				MessengerService gate = new MessengerService();
-				context.LaunchCmdline(typeof(ICmdLine), gate);
+				MessengerService service = new MessengerService();
+				context.LaunchCmdline(typeof(ICmdLine), service);
 				context.Run();
 				Log.Info("service exit");
-				gate.Close();
+				service.Close();
 			}
 			catch (Exception ex)
 			{
