@@ -19,7 +19,7 @@ namespace MessengerService
 			{
 				this.Info = new HuaXian.PlayerBaseInfo();
 
-				this.Info.id = new HuaXian.PlayerKey((long)data.id);
+				this.Info.id = new HuaXian.PlayerKey(data.id);
 				this.Info.level = data.info.level;
 				this.Info.name = data.info.name;
 				this.Info.icon = data.info.icon;

@@ -76,7 +76,7 @@ namespace MessengerService
 			_players[playerKey] = player;
 			player.OnDisconnect += () => 
 			{
-				Log.Debug("Player[{0}]断线", ((MessengerPlayer)player).Info.name);
+				Log.Debug("Player[{0}]断线", player.Info.name);
 				_players.Remove(playerKey);
 				foreach (var ch in _channels.Values)
 					ch.Leave(player.ID);
@@ -98,19 +98,19 @@ namespace MessengerService
 		public void JoinChannel(Game.Player player, string channel)
 		{
 			if (_channels.ContainsKey(channel))
-				_channels[channel].Join(((User)player).ID);
+				_channels[channel].Join(player.ID);
 			else
 			{
 				Channel ch = new Channel(channel) { Messages = new Queue<MessageData>(MAX_QUEUE) };
 				_channels.Add(channel, ch);
-				ch.Join(((User)player).ID);
+				ch.Join(player.ID);
 			}
 		}
 
 		public void LeaveChannel(Game.Player player, string channel)
 		{
 			Channel ch = _channels[channel];
-			ch.Leave(((User)player).ID);
+			ch.Leave(player.ID);
 			if (ch.Players.Count == 0)
 			{
 				_channels.Remove(channel);
