@@ -31,8 +31,7 @@ namespace MessengerService
 
 		void ICmdLine.AddChannel(string channels)
 		{
-			string[] items = channels.Split(',');
-			foreach(var ch in items)
+			foreach(var ch in channels.Split(','))
 			{
 				Log.Info("add Channel: {0}", ch);
 				_channels[ch] = new Channel(ch) { Messages = new Queue<MessageData>(MAX_QUEUE) };
@@ -50,8 +49,7 @@ namespace MessengerService
 			{
 				if(!string.IsNullOrEmpty(info.CustomInfo))
 				{
-					var agentInfo = JSON.Parse<AgentInfo>(info.CustomInfo);
-					this.ConnectAgent(agentInfo);
+					this.ConnectAgent(JSON.Parse<AgentInfo>(info.CustomInfo));
 				}
 			}
 
